@@ -42,7 +42,7 @@ public class App
             //Configure the DCV measurement 
             the34410.Voltage.DCVoltage.Configure(10, Agilent34410ResolutionEnum.Agilent34410ResolutionEnumDef);
             the34410.Voltage.DCVoltage.AutoZero = Agilent34410AutoZeroEnum.Agilent34410AutoZeroEnumOnce;
-            // The short aperture trades resolution for speed so the 100 µs sample interval below
+            // The short aperture trades resolution for speed so the 200 µs sample interval below
             // can be met.
             the34410.Voltage.DCVoltage.Aperture = 100e-6; //A generic setting is 1PLC = 1/60 = ~16.66e-3
 
@@ -52,9 +52,9 @@ public class App
             the34410.Trigger.TriggerCount = 1; //Trigger count is defined as the number of trigger inputs that will be accepted by the 34410a before it returns to the 'idle' state.
             the34410.Trigger.TriggerDelay = 0; //No delay between the trigger and the first sample
             the34410.Trigger.SampleCount = 1000;
-            // A 100e-6 s interval with a 100e-6 s aperture leaves no slack between samples. 1000
-            // samples span about 0.1 s after a single trigger.
-            the34410.Trigger.SampleInterval = 100e-6;
+            // A 200e-6 s interval with a 100e-6 s aperture leaves 100e-6 s for the meter's overhead
+            // between samples. 1000 samples span about 0.2 s after a single trigger.
+            the34410.Trigger.SampleInterval = 200e-6;
             the34410.Trigger.SampleSource = Agilent34410SampleSourceEnum.Agilent34410SampleSourceEnumTimer;
 
             // set the data format for higher speed transfers you may choose Dat32 vs. the default Ascii
@@ -69,20 +69,23 @@ public class App
             int readCnt = 0; // initialize readCnt
             ArrayList readingArray = new ArrayList(); // initialize array to keep readings in
             // Outside simulation the block loop only runs on real hardware; in simulation, polling
-            // the reading count for 100 samples would spin forever, so the block transfer and the
+            // the reading count for 100 samples would time out, so the block transfer and the
             // printing of the first and last readings are skipped.
-            if (!the34410.DriverOperation.Simulate) //this keeps the simulate mode from hanging
+            if (!the34410.DriverOperation.Simulate) //this keeps the simulate mode from timing out
             {
                 // Ten blocks of 100 must add up to the SampleCount of 1000 set above. With fewer
-                // samples the last poll would never finish, and readingArray[999] assumes exactly
+                // samples the last poll would time out, and readingArray[999] assumes exactly
                 // 1000.
                 for (int i = 0; i < 10; i++) // 10 loops of 100 readings = 1000 readings total
                 {
-                    // This is a busy poll with no timeout. If the external trigger never arrives,
-                    // or fewer than 100 samples reach memory, the loop never ends and the catch
-                    // below is never reached.
+                    // Poll every 10 ms for up to 2 s. If the external trigger never arrives, or fewer
+                    // than 100 samples reach memory, the timeout below is printed by the catch.
+                    DateTime deadline = DateTime.UtcNow.AddSeconds(2);
                     do
                     {
+                        if (DateTime.UtcNow > deadline)
+                            throw new TimeoutException("Timed out waiting for 100 readings; no external trigger?");
+                        System.Threading.Thread.Sleep(10);
                         readCnt = the34410.Measurement.get_ReadingCount(Agilent34410MemoryTypeEnum.Agilent34410MemoryTypeEnumReading);
                     }
                     while (readCnt < 100); // Wait until at least 100 readings are in memory
