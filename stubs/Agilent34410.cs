@@ -32,7 +32,6 @@ namespace Agilent.Agilent34410.Interop
     public class Agilent34410Class : Agilent34410
     {
         private readonly Input input = new Input();
-        private string resourceName; // kept, never dialled
 
         public Agilent34410Class()
         {
@@ -53,14 +52,13 @@ namespace Agilent.Agilent34410.Interop
         public void Initialize(string resourceName, bool idQuery, bool reset, string optionString)
         {
             input.Connect(Environment.GetEnvironmentVariable("DMM_SIGNAL"));
-            this.resourceName = resourceName;
             DriverOperation.Simulate = optionString.Split(',').Any(option =>
                 option.Trim().Equals("Simulate=true", StringComparison.OrdinalIgnoreCase));
         }
 
+        // No instrument is dialled, so there is nothing to release
         public void Close()
         {
-            resourceName = null;
         }
     }
 
@@ -120,12 +118,11 @@ namespace Agilent.Agilent34410.Interop
 
     public class DCVoltagePart
     {
-        internal double Range;
         internal double Integration = 1 / 60.0; // seconds; 1 PLC until Aperture or NPLC is set
 
+        // The stand-in does no ranging, so there is nothing to set
         public void Configure(double range, Agilent34410ResolutionEnum resolution)
         {
-            Range = range;
         }
 
         public double Aperture { set { Integration = value; } }
